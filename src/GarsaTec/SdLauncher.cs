@@ -94,7 +94,7 @@ namespace GarsaTec
                 Config["time"] = DateTime.Now.ToString("yyyy-MM-ddThh:mm:ssTZD");
                 Config["valid"] = valid ? "1" : "0";
                 Config["verify"] = getHashSha256(Config["time"] + salt1 + Config["laptime"] + "X5Z" + Config["username"] + salt2);
-                var response = clt.UploadValues("https://roc.laptimes.example/remote/lap", "POST", Config);
+                var response = clt.UploadValues(Properties.Settings.Default.server + "/remote/lap", "POST", Config);
                 var responseString = Encoding.UTF8.GetString(response);
                 wssv.WebSocketServices.Broadcast("info:" + responseString);
             }
@@ -106,7 +106,7 @@ namespace GarsaTec
             using (var clt = new WebClient())
             {
                 clt.Headers.Add("Auth-token: YOUR_AUTH_TOKEN");
-                return clt.DownloadString("https://roc.laptimes.example/remote/info/" + player.guid);
+                return clt.DownloadString(Properties.Settings.Default.server + "/remote/info/" + player.guid);
             }
         }
 
@@ -122,7 +122,7 @@ namespace GarsaTec
             using (var clt = new WebClient())
             {
                 clt.Headers.Add("Auth-token: YOUR_AUTH_TOKEN");
-                return clt.DownloadString("https://roc.laptimes.example/remote/event");
+                return clt.DownloadString(Properties.Settings.Default.server + "/remote/event");
             }
         }
 
@@ -235,14 +235,22 @@ namespace GarsaTec
             string hash;
             using (var clt = new WebClient())
             {
-                if (!Directory.Exists(Properties.Settings.Default.acPath + @"\content\" + type + @"s\" + file))
+                try
                 {
-                    string tmp_path = Path.GetTempFileName();
-                    clt.DownloadFile("https://roc.laptimes.example/content/" + type + "s/" + file + ".zip", tmp_path);
-                    System.IO.Compression.ZipFile.ExtractToDirectory(tmp_path, Properties.Settings.Default.acPath + @"\content\" + type + @"s\");
-                    File.Delete(tmp_path);
+                    if (!Directory.Exists(Properties.Settings.Default.acPath + @"\content\" + type + @"s\" + file))
+                    {
+                        string tmp_path = Path.GetTempFileName();
+                        clt.DownloadFile(Properties.Settings.Default.server + "/content/" + type + "s/" + file + ".zip", tmp_path);
+                        System.IO.Compression.ZipFile.ExtractToDirectory(tmp_path, Properties.Settings.Default.acPath + @"\content\" + type + @"s\");
+                        File.Delete(tmp_path);
+                    }
+                    hash = clt.DownloadString(Properties.Settings.Default.server + "/content/" + type + "s/" + file + ".md5");
                 }
-                hash = clt.DownloadString("https://roc.laptimes.example/content/" + type + "s/" + file + ".md5");
+                catch (WebException)
+                {
+                    // the server does not have it
+                    return false;
+                }
             }
 
             return (hashDirectory(Properties.Settings.Default.acPath + @"\content\" + type + @"s\" + file) == hash);
@@ -413,7 +421,7 @@ namespace GarsaTec
             timer = null;
             connectJoystick();
 
-            wssv = new WebSocketServer(null, 9045);
+            wssv = new WebSocketServer(IPAddress.Any, 9045);
             wssv.AddWebSocketService<ACSocket>("/");
             wssv.Start();
             webServer = new SimpleHTTPServer(Directory.GetCurrentDirectory() + @"\htdocs", 8065);
@@ -570,6 +578,15 @@ namespace GarsaTec
 
         private void connectJoystick()
         {
+            reconnectJoystick = false;
+            di = new DirectInput();
+            gameController = di.GetDevices(DeviceClass.GameControl, DeviceEnumerationFlags.AttachedOnly);
+            if (gameController.Count == 0)
+                return;
+            j = new Joystick(di, gameController[0].InstanceGuid);
+            j.Properties.BufferSize = 128;
+            j.Acquire();
+            joyTimer.Start();
         }
 
         public void HideButtons()
