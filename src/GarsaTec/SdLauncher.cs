@@ -471,14 +471,16 @@ namespace GarsaTec
             {
                 try
                 {
-                    Process.GetProcessById(acProcess.Id);
+                    // Mono still finds an exited child by its id while acProcess holds it
+                    if (Process.GetProcessById(acProcess.Id).HasExited)
+                        throw new ArgumentException("The game has exited.");
                     wssv.WebSocketServices.Broadcast("acactive");
                 }
                 catch (ArgumentException)
                 {
                     acProcess = null;
                     wssv.WebSocketServices.Broadcast("acstopped");
-                    webBrowser1.Document.InvokeScript("awake");
+                    webBrowser1.Document?.InvokeScript("awake"); // null under Mono, whose WebBrowser has no engine
                 }
                 catch
                 {
