@@ -14,8 +14,6 @@ namespace GarsaTec.Tests
     /// </summary>
     public class LauncherFixture
     {
-        public SdLauncher Form;
-
         public LauncherFixture()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
@@ -32,11 +30,9 @@ namespace GarsaTec.Tests
             var loaded = new ManualResetEvent(false);
             var ui = new Thread(() =>
             {
-                // Mono's WebBrowser has no page to call into: keep its errors from opening a dialog.
-                Application.ThreadException += (s, e) => { };
-                Form = new SdLauncher();
-                Form.Load += (s, e) => loaded.Set();
-                Application.Run(Form);
+                var form = new SdLauncher();
+                form.Load += (s, e) => loaded.Set();
+                Application.Run(form);
             });
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
@@ -95,7 +91,8 @@ namespace GarsaTec.Tests
         public string Next(string prefix)
         {
             string message;
-            while (messages.TryTake(out message, 15000))
+            var deadline = DateTime.Now.AddSeconds(15);
+            while (messages.TryTake(out message, 15000) && DateTime.Now < deadline)
             {
                 if (message.StartsWith(prefix))
                     return message;

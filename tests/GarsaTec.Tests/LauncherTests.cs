@@ -9,12 +9,6 @@ namespace GarsaTec.Tests
     [Collection("launcher")]
     public class LauncherTests
     {
-        private readonly LauncherFixture launcher;
-
-        public LauncherTests(LauncherFixture launcher)
-        {
-            this.launcher = launcher;
-        }
 
         [Fact]
         public void The_started_form_serves_its_pages_and_accepts_the_socket()

@@ -11,13 +11,7 @@ namespace GarsaTec.Tests
     [Collection("launcher")]
     public class RaceTests
     {
-        private readonly LauncherFixture launcher;
         private int packetId;
-
-        public RaceTests(LauncherFixture launcher)
-        {
-            this.launcher = launcher;
-        }
 
         [Fact]
         public void The_graphics_page_keeps_the_games_offsets()
@@ -70,6 +64,9 @@ namespace GarsaTec.Tests
                     page.Next("info:");
                     Assert.False(SdLauncher.goneLive);
                 }
+
+                SdLauncher.acProcess.Kill();
+                page.Next("acstopped");
             }
         }
 
