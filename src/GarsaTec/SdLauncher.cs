@@ -91,7 +91,7 @@ namespace GarsaTec
                 var Config = new System.Collections.Specialized.NameValueCollection();
                 Config["username"] = player.guid;
                 Config["laptime"] = laptime.ToString();
-                Config["time"] = DateTime.Now.ToString("yyyy-MM-ddThh:mm:ssTZD");
+                Config["time"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
                 Config["valid"] = valid ? "1" : "0";
                 Config["verify"] = getHashSha256(Config["time"] + salt1 + Config["laptime"] + "X5Z" + Config["username"] + salt2);
                 var response = clt.UploadValues(Properties.Settings.Default.server + "/remote/lap", "POST", Config);
@@ -240,9 +240,15 @@ namespace GarsaTec
                     if (!Directory.Exists(Properties.Settings.Default.acPath + @"\content\" + type + @"s\" + file))
                     {
                         string tmp_path = Path.GetTempFileName();
-                        clt.DownloadFile(Properties.Settings.Default.server + "/content/" + type + "s/" + file + ".zip", tmp_path);
-                        System.IO.Compression.ZipFile.ExtractToDirectory(tmp_path, Properties.Settings.Default.acPath + @"\content\" + type + @"s\");
-                        File.Delete(tmp_path);
+                        try
+                        {
+                            clt.DownloadFile(Properties.Settings.Default.server + "/content/" + type + "s/" + file + ".zip", tmp_path);
+                            System.IO.Compression.ZipFile.ExtractToDirectory(tmp_path, Properties.Settings.Default.acPath + @"\content\" + type + @"s\");
+                        }
+                        finally
+                        {
+                            File.Delete(tmp_path);
+                        }
                     }
                     hash = clt.DownloadString(Properties.Settings.Default.server + "/content/" + type + "s/" + file + ".md5");
                 }

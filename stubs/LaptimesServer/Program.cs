@@ -23,7 +23,7 @@ namespace LaptimesServer
 
         static string data;
         static JArray players;
-        static readonly List<JObject> laps = new List<JObject>();
+        public static readonly List<JObject> laps = new List<JObject>();
 
         public static void Main(string[] args)
         {

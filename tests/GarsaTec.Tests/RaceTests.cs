@@ -1,7 +1,10 @@
 using AssettoCorsaSharedMemory;
 using Newtonsoft.Json.Linq;
+using System;
+using System.Globalization;
 using System.IO;
 using System.IO.MemoryMappedFiles;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Xunit;
@@ -59,6 +62,8 @@ namespace GarsaTec.Tests
                     JObject posted = JObject.Parse(page.Next("info:").Substring(5));
                     Assert.Equal(1, (int)posted["laps"]);
                     Assert.Equal(125000, (int)posted["best"]);
+                    DateTimeOffset time = DateTimeOffset.Parse((string)LaptimesServer.Program.laps.Last()["time"], CultureInfo.InvariantCulture);
+                    Assert.True(Math.Abs((DateTimeOffset.Now - time).TotalMinutes) < 5);
 
                     Frame(memory, read, AC_STATUS.AC_OFF, 0, 0, AC_FLAG_TYPE.AC_NO_FLAG);
                     page.Next("info:");
