@@ -136,7 +136,7 @@ namespace GarsaTec
                 outBytes[i] = (byte)(inBytes[i] ^ keyBytes[i % keyLength]);
         }
 
-        private static void VernamDirecotry(string dir)
+        private static void VernamDirectory(string dir)
         {
             foreach (string file in Directory.GetFiles(dir))
             {
@@ -189,16 +189,16 @@ namespace GarsaTec
             if (Directory.Exists(Properties.Settings.Default.acPath + @"\content\tracks-roc\" + track))
             {
                 Directory.Move(Properties.Settings.Default.acPath + @"\content\tracks-roc\" + track, Properties.Settings.Default.acPath + @"\content\tracks\" + track);
-                VernamDirecotry(Properties.Settings.Default.acPath + @"\content\tracks\" + track);
+                VernamDirectory(Properties.Settings.Default.acPath + @"\content\tracks\" + track);
             }
         }
 
-        public static void unpublish_track(string strack)
+        public static void unpublish_track(string track)
         {
-            if (Directory.Exists(Properties.Settings.Default.acPath + @"\content\tracks\" + strack))
+            if (Directory.Exists(Properties.Settings.Default.acPath + @"\content\tracks\" + track))
             {
-                Directory.Move(Properties.Settings.Default.acPath + @"\content\tracks\" + strack, Properties.Settings.Default.acPath + @"\content\tracks-roc\" + strack);
-                VernamDirecotry(Properties.Settings.Default.acPath + @"\content\tracks-roc\" + strack);
+                Directory.Move(Properties.Settings.Default.acPath + @"\content\tracks\" + track, Properties.Settings.Default.acPath + @"\content\tracks-roc\" + track);
+                VernamDirectory(Properties.Settings.Default.acPath + @"\content\tracks-roc\" + track);
             }
         }
 
@@ -207,7 +207,7 @@ namespace GarsaTec
             if (Directory.Exists(Properties.Settings.Default.acPath + @"\content\cars-roc\" + car))
             {
                 Directory.Move(Properties.Settings.Default.acPath + @"\content\cars-roc\" + car, Properties.Settings.Default.acPath + @"\content\cars\" + car);
-                VernamDirecotry(Properties.Settings.Default.acPath + @"\content\cars\" + car);
+                VernamDirectory(Properties.Settings.Default.acPath + @"\content\cars\" + car);
             }
         }
 
@@ -216,7 +216,7 @@ namespace GarsaTec
             if (Directory.Exists(Properties.Settings.Default.acPath + @"\content\cars\" + car))
             {
                 Directory.Move(Properties.Settings.Default.acPath + @"\content\cars\" + car, Properties.Settings.Default.acPath + @"\content\cars-roc\" + car);
-                VernamDirecotry(Properties.Settings.Default.acPath + @"\content\cars-roc\" + car);
+                VernamDirectory(Properties.Settings.Default.acPath + @"\content\cars-roc\" + car);
             }
         }
 
@@ -311,7 +311,7 @@ namespace GarsaTec
         {
         }
 
-        public static void ac_GraphicsUpdatedd(object sender, GraphicsEventArgs g)
+        public static void ac_GraphicsUpdated(object sender, GraphicsEventArgs g)
         {
             //runde fertig wenn laptimes wächst in graphics die steht hier in millisekunden
             if (g.Graphics.Status == AC_STATUS.AC_LIVE)
@@ -394,7 +394,7 @@ namespace GarsaTec
                     AcSharedMemory = new AssettoCorsa();
 
                     AcSharedMemory.GraphicsInterval = 500;
-                    AcSharedMemory.GraphicsUpdated += ac_GraphicsUpdatedd;
+                    AcSharedMemory.GraphicsUpdated += ac_GraphicsUpdated;
                 }
                 AcSharedMemory.Start();
             }
