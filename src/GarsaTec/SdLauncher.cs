@@ -87,7 +87,7 @@ namespace GarsaTec
         {
             using (var clt = new WebClient())
             {
-                clt.Headers.Add("Auth-token: YOUR_AUTH_TOKEN");
+                clt.Headers.Add("Auth-token: " + HttpAuthToken);
                 var Config = new System.Collections.Specialized.NameValueCollection();
                 Config["username"] = player.guid;
                 Config["laptime"] = laptime.ToString();
@@ -105,7 +105,7 @@ namespace GarsaTec
         {
             using (var clt = new WebClient())
             {
-                clt.Headers.Add("Auth-token: YOUR_AUTH_TOKEN");
+                clt.Headers.Add("Auth-token: " + HttpAuthToken);
                 return clt.DownloadString(Properties.Settings.Default.server + "/remote/info/" + player.guid);
             }
         }
@@ -121,7 +121,7 @@ namespace GarsaTec
         {
             using (var clt = new WebClient())
             {
-                clt.Headers.Add("Auth-token: YOUR_AUTH_TOKEN");
+                clt.Headers.Add("Auth-token: " + HttpAuthToken);
                 return clt.DownloadString(Properties.Settings.Default.server + "/remote/event");
             }
         }
