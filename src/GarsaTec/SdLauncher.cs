@@ -112,9 +112,8 @@ namespace GarsaTec
 
         public static string getHashSha256(string text)
         {
-            SHA256Managed hashstring = new SHA256Managed();
-            var sbinary = Convert.ToBase64String(hashstring.ComputeHash(new UnicodeEncoding().GetBytes(text)));
-            return sbinary;
+            SHA256Managed sha256 = new SHA256Managed();
+            return Convert.ToBase64String(sha256.ComputeHash(new UnicodeEncoding().GetBytes(text)));
         }
 
         public static string getEvent()
@@ -574,9 +573,7 @@ namespace GarsaTec
             else if (KeyCode == Keys.Return)
             {
                 var now = DateTime.Now;
-                var span = now.Ticks-lastKeyEvent;
-                TimeSpan span2 = new TimeSpan(span);
-                if (span2.TotalMilliseconds>1000)
+                if (new TimeSpan(now.Ticks - lastKeyEvent).TotalMilliseconds > 1000)
                     webBrowser1.Document.InvokeScript("start", new object[] { "keyboard" });
                 lastKeyEvent = now.Ticks;
             }
